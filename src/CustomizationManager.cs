@@ -189,9 +189,9 @@ namespace AppLogicBaseCustomization
 					objValues.Add (valueToSave, "");
 				else if (isList)
 					objValues [valueToSave] += LISTSEPARATOR;
-				// The value set just above is overwritten here, so each key ends up holding only
-				// the last value.
-				objValues [valueToSave] = o;
+				// List items' values are joined with LISTSEPARATOR; a single object's value is set
+				// as it is.
+				objValues [valueToSave] = isList ? string.Concat (objValues [valueToSave], o) : o;
 			}
 		}
 
