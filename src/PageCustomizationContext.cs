@@ -77,11 +77,11 @@ namespace AppLogicBaseCustomization
             MemberExpression me = propertyExpression.Body as MemberExpression;
             if (me != null)
             {
-                // An instance is stored only when the member is read straight off a constant (a
-                // captured closure object); otherwise only the property names are recorded.
+                // The member's value is stored only when the member is read straight off a
+                // constant (a captured closure object); otherwise only the property names are recorded.
                 if (me.Expression is ConstantExpression)
                 {
-                    object instance = ((ConstantExpression)me.Expression).Value;
+                    object instance = propertyExpression.Compile()();
                     DataObjectInstances.Add(name, instance);
                 }
 
