@@ -54,8 +54,8 @@ namespace AppLogicBaseCustomization
         public const string COLNAME_DATAREPEATERSEPARATOR = ".";
 
         /// <summary>
-        /// The data is not downloaded here; DownloadCustomizationData must run before
-        /// GetCustomizationForPage unless debug mode is on.
+        /// The data is not downloaded here; Load downloads it at start-up, and in debug mode every
+        /// GetCustomizationForPage downloads it again.
         /// </summary>
         public CustomizationManager (ICustomServiceFunctions serviceFunctions, string applicationID, bool isDebugMode)
         {
@@ -70,6 +70,7 @@ namespace AppLogicBaseCustomization
         /// </summary>
         public void Load ()
         {
+            DownloadCustomizationData();
             myLoaded = true;
         }
 
@@ -200,11 +201,11 @@ namespace AppLogicBaseCustomization
         ///
         private bool ResultHandlePrintColumn(string columnName, string val, string valtype, ref UserPrintingRequest printData)
         {
-            // Returns true only for "Print_" prefixed columns; layout, copies and printer columns
-            // return false even though they are stored.
+            // Returns true for the layout, copies, printer and "Print_" prefixed columns, false for
+            // any other column.
             if (columnName == RESULTCOLUMNNAME_PRINTLAYOUT)
                 printData.LayoutName = val;
-            if (columnName == RESULTCOLUMNNAME_PRINTCOPIES)
+            else if (columnName == RESULTCOLUMNNAME_PRINTCOPIES)
             {
                 try
                 {
@@ -216,11 +217,11 @@ namespace AppLogicBaseCustomization
                     printData.Copies = 1;
                 }
             }
-            if (columnName == RESULTCOLUMNNAME_PRINTPRINTER)
+            else if (columnName == RESULTCOLUMNNAME_PRINTPRINTER)
                 printData.PrinterName = val;
             // "Print_Customer" becomes a print parameter named "Customer" with the column's type
             // and raw value.
-            if (columnName.StartsWith(RESULTCOLUMNNAME_PRINTVARPREFIX))
+            else if (columnName.StartsWith(RESULTCOLUMNNAME_PRINTVARPREFIX))
             {
                 string name = columnName.Substring(RESULTCOLUMNNAME_PRINTVARPREFIX.Length);
                 printData.PrintParameters.Add(new UserQueryNamedParameter
