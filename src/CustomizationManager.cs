@@ -134,8 +134,8 @@ namespace AppLogicBaseCustomization
                         string[] sIDs = (attrs[0] as AppLogicBaseCustomization.CustomExposedProperty).ScreenIDs;
                         if (sIDs != null && (sIDs.Contains(screenID) || sIDs.Contains(AppLogicBaseCustomization.CustomExposedProperty.SCREENID_ALL)))
                         {
-							// Keys are property names, so the same name on two objects throws on
-							// Add.
+							// Keys are property names, so the same name on a later object takes
+							// the place of the earlier one.
 							GetObjectPropertyValue(appLogicObject, pi, ret);
                         }
                     }
@@ -147,14 +147,14 @@ namespace AppLogicBaseCustomization
 		public void GetObjectPropertyValue(object appLogicObject, PropertyInfo propertyInfo, Dictionary<string, object> objValues)
 		{
 			object inst = propertyInfo.GetValue(appLogicObject, null);
-			// Primitives and strings go in as they are; other values are flattened into
-			// "Property.SubProperty" keys.
-			if (inst != null && (inst.GetType().IsPrimitive || inst.GetType().Equals(typeof(string))))
+			// Primitives, strings, decimals and dates go in as they are, null too; other values
+			// are flattened into "Property.SubProperty" keys.
+			if (IsPlainValue(inst != null ? inst.GetType() : propertyInfo.PropertyType))
 			{
-				//restricts usage to primitives and strings.
-				objValues.Add(propertyInfo.Name, inst);
+				//restricts usage to primitives, strings, decimals and dates.
+				objValues[propertyInfo.Name] = inst;
 			}
-			else if (propertyInfo.PropertyType is System.Collections.IList || propertyInfo.PropertyType.Name.StartsWith("List"))
+			else if (typeof(System.Collections.IList).IsAssignableFrom(propertyInfo.PropertyType) || propertyInfo.PropertyType.Name.StartsWith("List"))
 			{
 				if(inst != null)
 				{
@@ -162,9 +162,12 @@ namespace AppLogicBaseCustomization
 		    		int i=0;
 		    		foreach(var item in list)
 		    		{
-		    			// Every list item writes to the same "Property.SubProperty" keys; the
-		    			// index is not part of the key.
-		    			GetObjectAllPropertyFields(propertyInfo, string.Format("{0}", propertyInfo.Name, i), item, objValues, true);
+		    			// Every list item writes to the same "Property.SubProperty" keys, a plain
+		    			// item to the property's own key; the index is not part of the key.
+		    			if (item != null && IsPlainValue(item.GetType()))
+		    				objValues[propertyInfo.Name] = i == 0 ? string.Concat(item) : string.Concat(objValues[propertyInfo.Name], LISTSEPARATOR, item);
+		    			else
+		    				GetObjectAllPropertyFields(propertyInfo, string.Format("{0}", propertyInfo.Name, i), item, objValues, true);
 		    			i+=1;
 		    		}
 		    	}
@@ -176,13 +179,20 @@ namespace AppLogicBaseCustomization
 			}
 		}  
 
+		private static bool IsPlainValue(Type type)
+		{
+			type = Nullable.GetUnderlyingType(type) ?? type;
+			return type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime);
+		}
+
 
 		private void GetObjectAllPropertyFields(PropertyInfo pi2, string basePropName, object inst, Dictionary<string, object> objValues, bool isList)
 		{
 			// For list items the runtime type of the item is used; for a null single object the
 			// declared property type is used.
 			PropertyInfo[] PI1 = isList ? inst.GetType().GetProperties() : inst == null ? pi2.PropertyType.GetProperties() : inst.GetType().GetProperties();
-			foreach (PropertyInfo pi in PI1)
+			// Indexers take arguments, so they are skipped.
+			foreach (PropertyInfo pi in PI1.Where(p => p.GetIndexParameters().Length == 0))
 			{
 				var o = inst == null ? null : pi.GetValue(inst, null);
 				var valueToSave = basePropName + "." + pi.Name;

@@ -12,6 +12,12 @@ namespace AppLogicBaseCustomization.Tests
         public int Qty { get; set; }
     }
 
+    public class Shelf
+    {
+        public string Name { get; set; }
+        public int this[int slot] { get { return slot; } }
+    }
+
     public class AppLogicTests
     {
         class AppLogic
@@ -27,6 +33,14 @@ namespace AppLogicBaseCustomization.Tests
             public OrderLine Order { get; set; }
             [CustomExposedProperty("Lines", "Orders")]
             public List<OrderLine> Lines { get; set; }
+            [CustomExposedProperty("Note")]
+            public string Note { get; set; }
+            [CustomExposedProperty("Price")]
+            public decimal Price { get { return 1.5m; } }
+            [CustomExposedProperty("Tags")]
+            public List<string> Tags { get; set; }
+            [CustomExposedProperty("Shelf")]
+            public Shelf Shelf { get; set; }
         }
 
         [Fact]
@@ -35,16 +49,22 @@ namespace AppLogicBaseCustomization.Tests
             var al = new AppLogic
             {
                 Order = new OrderLine { Code = "A", Qty = 2 },
-                Lines = new List<OrderLine> { new OrderLine { Code = "A", Qty = 2 }, new OrderLine { Code = "B", Qty = 5 } }
+                Lines = new List<OrderLine> { new OrderLine { Code = "A", Qty = 2 }, new OrderLine { Code = "B", Qty = 5 } },
+                Tags = new List<string> { "new", "urgent" },
+                Shelf = new Shelf { Name = "S1" }
             };
             var values = new CustomizationManager(null, "app", false).GetALObjectValuesByAttributes(new object[] { al }, "Orders");
 
-            Assert.Equal(new[] { "Count", "Customer", "Lines.Code", "Lines.Qty", "Order.Code", "Order.Qty" }, new SortedSet<string>(values.Keys));
+            Assert.Equal(new[] { "Count", "Customer", "Lines.Code", "Lines.Qty", "Note", "Order.Code", "Order.Qty", "Price", "Shelf.Name", "Tags" }, new SortedSet<string>(values.Keys));
             Assert.Equal("C1", values["Customer"]);
             Assert.Equal(3, values["Count"]);
             Assert.Equal(2, values["Order.Qty"]);
             Assert.Equal("A##B", values["Lines.Code"]);
             Assert.Equal("2##5", values["Lines.Qty"]);
+            Assert.Null(values["Note"]);
+            Assert.Equal(1.5m, values["Price"]);
+            Assert.Equal("new##urgent", values["Tags"]);
+            Assert.Equal("S1", values["Shelf.Name"]);
         }
 
         public OrderLine Order { get; set; }
