@@ -275,12 +275,11 @@ namespace AppLogicBaseCustomization
                 string clickData = null;
                 int i = 0;
                 // Column names and types are matched by position; everything but data repeater
-                // columns reads only the first row, so an empty result throws and comes back as an
-                // Error result.
+                // columns reads only the first row, or null when there are no rows.
                 foreach (var columnName in qres.Header.ColumnNames)
                 {
 					string columnType = qres.Header.ColumnTypes[i];
-                    var svalue = qres.Rows[0].Values[i]; 
+                    var svalue = qres.Rows.Count > 0 ? qres.Rows[0].Values[i] : null; 
                     if (columnName == RESULTCOLUMNNAME_MESSAGE)
                     {
                         ret.Message = svalue;
@@ -299,7 +298,7 @@ namespace AppLogicBaseCustomization
                             ret.ResultType = CustomizationEventResultType.ErrorWithMessageBox;
                         else if (svalue == MESSAGETPYE_WARNINGMESSAGE)
                             ret.ResultType = CustomizationEventResultType.SuccessWithWarningMessageBox;
-                        else // MESSAGETYPE_ERROR
+                        else if (svalue != null) // MESSAGETYPE_ERROR
 							ret.ResultType = CustomizationEventResultType.Error;
 
                     }
@@ -312,18 +311,19 @@ namespace AppLogicBaseCustomization
                     }
                     else if (columnName.Contains(COLNAME_DATAREPEATERSEPARATOR))
                     {
-                    	// Repeater columns take every row, giving one list of values per column.
+                    	// Repeater columns take every row, giving one list of values per column; with
+                    	// no rows the list is empty.
+                    	string repName = columnName.Substring(0, columnName.IndexOf(COLNAME_DATAREPEATERSEPARATOR));
+                    	string repCol = columnName;
+                    	if (!dataRepeaterCols.ContainsKey(repName))
+                    		dataRepeaterCols[repName] = new Dictionary<string, List<object>>();
+                    	if (!dataRepeaterCols[repName].ContainsKey(repCol))
+                    		dataRepeaterCols[repName][repCol] = new List<object>();
                     	for (int i2 = 0; i2 < qres.Rows.Count; i2++)
 						{
 							var svalue2 = qres.Rows[i2].Values[i];
 							object o = svalue2 == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(qres.Header.ColumnTypes[i], svalue2);
 							
-							string repName = columnName.Substring(0, columnName.IndexOf(COLNAME_DATAREPEATERSEPARATOR));
-							string repCol = columnName;
-							if (!dataRepeaterCols.ContainsKey(repName))
-								dataRepeaterCols[repName] = new Dictionary<string, List<object>>();
-							if (!dataRepeaterCols[repName].ContainsKey(repCol))
-								dataRepeaterCols[repName][repCol] = new List<object>();
 							dataRepeaterCols[repName][repCol].Add(o);
 						}
                     }

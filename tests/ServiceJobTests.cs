@@ -35,6 +35,7 @@ namespace AppLogicBaseCustomization.Tests
                 INSERT INTO UserQueries VALUES ('P1_Stock_Count', 'SELECT 1'), ('P1_Orders_Bad', 'SELECT x FROM Missing'),
                     ('P1_Orders_Message', 'SELECT @Text AS ""Message$"", @Type AS ""MessageType$""'),
                     ('P1_Orders_Untyped', 'SELECT ''Stop'' AS ""Message$""'),
+                    ('P1_Orders_Empty', 'SELECT ''A'' AS ""Lines.Code"", ''x'' AS ""Message$"", ''E'' AS ""MessageType$"" WHERE 0'),
                     ('P1_Orders_Keys', 'SELECT Code, Qty FROM (SELECT ''B'' AS Code, 1 AS Qty UNION ALL SELECT ''A'', 2) WHERE Qty <= @Qty'),
                     ('P1_Orders_Save', 'SELECT Code AS ItemCode, Qty * @Qty AS Total, Price AS Price, Code AS ""Lines.Code"", Qty AS ""Lines.Qty"",
                         ''Slip'' AS ""PrintLayout$"", ''x'' AS ""PrintCopies$"", ''Desk'' AS ""PrintPrinter$"", @Customer AS Print_Customer, ''Ok##Close'' AS ""Click$""
@@ -66,7 +67,7 @@ namespace AppLogicBaseCustomization.Tests
         public void PageInfoHoldsThePagesFieldsEventsAndSortingMethods()
         {
             Assert.Equal(2, myInfo.CustomFields.Count);
-            Assert.Equal(new[] { "P1_Orders_Bad", "P1_Orders_Message", "P1_Orders_Untyped", "P1_Orders_Keys", "P1_Orders_Save" }, myInfo.Events);
+            Assert.Equal(new[] { "P1_Orders_Bad", "P1_Orders_Message", "P1_Orders_Untyped", "P1_Orders_Empty", "P1_Orders_Keys", "P1_Orders_Save" }, myInfo.Events);
             Assert.Equal(new[] { "Lines", "Tasks" }, myInfo.CustomSortingMethods.Keys);
             Assert.Equal(new[] { 1, 2 }, myInfo.CustomSortingMethods["Lines"].Select(m => m.Index));
 
@@ -96,6 +97,10 @@ namespace AppLogicBaseCustomization.Tests
             var lines = (Dictionary<string, List<object>>)fields["Lines"];
             Assert.Equal(new object[] { "A", "B" }, lines["Lines.Code"]);
             Assert.Equal(new object[] { 2L, 3L }, lines["Lines.Qty"]);
+
+            result = myManager.HandleCustomizationEvent(myInfo, "Empty", myScreen, myAppLogic, myTarget);
+            Assert.Equal(CustomizationEventResultType.Success, result.ResultType);
+            Assert.Empty(((Dictionary<string, List<object>>)myTarget.Customization_GetFieldValue("Lines"))["Lines.Code"]);
             Assert.Equal("set Qty = 10 (Int32)\nprint Slip on Desk, 1 copies\n  Customer = ACME\nclick Ok\nclick Close\n", myOutput.ToString().Replace("\r", ""));
         }
 
