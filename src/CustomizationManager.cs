@@ -186,13 +186,13 @@ namespace AppLogicBaseCustomization
 		}
 
 
-		private void GetObjectAllPropertyFields(PropertyInfo pi2, string basePropName, object inst, Dictionary<string, object> objValues, bool isList)
+		private void GetObjectAllPropertyFields(PropertyInfo propertyInfo, string basePropName, object inst, Dictionary<string, object> objValues, bool isList)
 		{
 			// For list items the runtime type of the item is used; for a null single object the
 			// declared property type is used.
-			PropertyInfo[] PI1 = isList ? inst.GetType().GetProperties() : inst == null ? pi2.PropertyType.GetProperties() : inst.GetType().GetProperties();
+			PropertyInfo[] properties = isList ? inst.GetType().GetProperties() : inst == null ? propertyInfo.PropertyType.GetProperties() : inst.GetType().GetProperties();
 			// Indexers take arguments, so they are skipped.
-			foreach (PropertyInfo pi in PI1.Where(p => p.GetIndexParameters().Length == 0))
+			foreach (PropertyInfo pi in properties.Where(p => p.GetIndexParameters().Length == 0))
 			{
 				var o = inst == null ? null : pi.GetValue(inst, null);
 				var valueToSave = basePropName + "." + pi.Name;
@@ -319,10 +319,10 @@ namespace AppLogicBaseCustomization
                     		dataRepeaterCols[repName] = new Dictionary<string, List<object>>();
                     	if (!dataRepeaterCols[repName].ContainsKey(repCol))
                     		dataRepeaterCols[repName][repCol] = new List<object>();
-                    	for (int i2 = 0; i2 < qres.Rows.Count; i2++)
+                    	for (int row = 0; row < qres.Rows.Count; row++)
 						{
-							var svalue2 = qres.Rows[i2].Values[i];
-							object o = svalue2 == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(qres.Header.ColumnTypes[i], svalue2);
+							var rowValue = qres.Rows[row].Values[i];
+							object o = rowValue == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(qres.Header.ColumnTypes[i], rowValue);
 							
 							dataRepeaterCols[repName][repCol].Add(o);
 						}
@@ -403,9 +403,9 @@ namespace AppLogicBaseCustomization
 			UserQueryResults qres = ExecuteCustomizationUserQuery(pinfo, screenServices, screenServices, alEvents, userQueryName);
 
 			List<string> ret = new List<string>();
-			foreach (UQResultRow UQrow in qres.Rows)
+			foreach (UQResultRow row in qres.Rows)
 			{
-				ret.Add(UQrow.Values[0]);
+				ret.Add(row.Values[0]);
 			}
 			return ret;
 		}
@@ -441,9 +441,9 @@ namespace AppLogicBaseCustomization
             Dictionary<string, object> objValues = screenServices.Customization_GetFieldValues();
             if (targetScreenServices != null && screenServices != targetScreenServices)
             {
-            	Dictionary<string, object> objValues2 = targetScreenServices.Customization_GetFieldValues();
-            	foreach (string k in objValues2.Keys)
-            		objValues[k] = objValues2[k];
+            	Dictionary<string, object> targetValues = targetScreenServices.Customization_GetFieldValues();
+            	foreach (string k in targetValues.Keys)
+            		objValues[k] = targetValues[k];
             }
             foreach (string k in objValues.Keys)
                 uparams.NamedParameters.Add(UserQueryNamedParameterUtil.Serialize(k, objValues[k]));
