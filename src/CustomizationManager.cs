@@ -109,8 +109,7 @@ namespace AppLogicBaseCustomization
 
         public void DownloadCustomizationData()
         {
-            CustomizationData cdata = myServiceFunctions.GetCustomizationDataFromServer();
-       		myCustomizationData = cdata;
+            myCustomizationData = myServiceFunctions.GetCustomizationDataFromServer();
         }
 
 		private void UpdateFromServer(CustomizationData cdata)
@@ -167,7 +166,7 @@ namespace AppLogicBaseCustomization
 		    			if (item != null && IsPlainValue(item.GetType()))
 		    				objValues[propertyInfo.Name] = i == 0 ? string.Concat(item) : string.Concat(objValues[propertyInfo.Name], LISTSEPARATOR, item);
 		    			else
-		    				GetObjectAllPropertyFields(propertyInfo, string.Format("{0}", propertyInfo.Name, i), item, objValues, true);
+		    				GetObjectAllPropertyFields(propertyInfo, propertyInfo.Name, item, objValues, true);
 		    			i+=1;
 		    		}
 		    	}
@@ -322,14 +321,14 @@ namespace AppLogicBaseCustomization
                     	for (int row = 0; row < qres.Rows.Count; row++)
 						{
 							var rowValue = qres.Rows[row].Values[i];
-							object o = rowValue == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(qres.Header.ColumnTypes[i], rowValue);
+							object o = rowValue == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(columnType, rowValue);
 							
 							dataRepeaterCols[repName][repCol].Add(o);
 						}
                     }
                     else
                     {
-                    	object o = svalue == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(qres.Header.ColumnTypes[i], svalue);
+                    	object o = svalue == null ? null : UserQueryNamedParameterUtil.DeserializeObjValue(columnType, svalue);
                     	// With no target screen, plain field columns are deserialized and dropped.
                     	if (targetScreenServices != null)
                     	{
@@ -363,10 +362,9 @@ namespace AppLogicBaseCustomization
                 // click?
                 if (!string.IsNullOrEmpty(clickData))
                 {
-                    string[] clicks;
                     // "A##B" and "A B" both give clicks on A and then B, in that order, always on
                     // screenServices rather than the target screen.
-                    clicks = clickData.Replace(LISTSEPARATOR, " ").Split(' ');
+                    string[] clicks = clickData.Replace(LISTSEPARATOR, " ").Split(' ');
                     foreach (string click in clicks)
                     {
                         screenServices.Customization_Click(click);
@@ -393,7 +391,7 @@ namespace AppLogicBaseCustomization
 				IMScreenCustomizationServices screenServices,
 				IMScreenCustomizationEvents alEvents)
         {
-			string userQueryName = string.Format("{0}_{1}_{2}", pinfo.MobileProgramID, pinfo.PageID, eventName);
+			string userQueryName = pinfo.EventUserQueryName(eventName);
             if (!pinfo.Events.Contains(userQueryName))
             {
                 return null; // nothing to see here
@@ -418,8 +416,7 @@ namespace AppLogicBaseCustomization
 				string userQueryName)
 		{
  			UserQueryRequest uparams = GetCustomizationRequest(pinfo, screenServices, targetScreenServices, alEvents, userQueryName);
-			UserQueryResults qres = myServiceFunctions.ExecuteUserQuery(uparams);
-			return qres;
+			return myServiceFunctions.ExecuteUserQuery(uparams);
 		}
 
 		///
